@@ -26,6 +26,8 @@ namespace JalleLor
 
                 if (!AppSettings.SetupCompleted)
                 {
+                    // The setup is the only window yet; closing it must not end the app.
+                    ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     var setupWindow = new SetupWindow(AppSettings);
                     bool? result = setupWindow.ShowDialog();
                     // Both false and null (window closed without a result) end the app.
@@ -45,6 +47,7 @@ namespace JalleLor
 
                 var main = new MainWindow();
                 MainWindow = main;
+                ShutdownMode = ShutdownMode.OnMainWindowClose;
                 main.Show();
             }
             catch (Exception ex)

@@ -1,0 +1,61 @@
+using System;
+using System.Windows;
+using LibVLCSharp.Shared;
+
+namespace JalleLor;
+
+/// <summary>Hauptfenster: besitzt den Player und öffnet die übrigen Fenster.</summary>
+public partial class MainWindow : Window
+{
+    private readonly LibVLC _libVlc;
+    private readonly MediaPlayer _player;
+
+    public MainWindow()
+    {
+        InitializeComponent();
+        Core.Initialize();
+        _libVlc = new LibVLC();
+        _player = new MediaPlayer(_libVlc);
+
+        Title = I18n.T("Empty.Title");
+        FileMenu.Header = I18n.T("Menu.File");
+        OpenStreamItem.Header = I18n.T("Empty.OpenStream");
+        AudioMenu.Header = I18n.T("Menu.Audio");
+        VideoMenu.Header = I18n.T("Menu.Video");
+        HelpMenu.Header = I18n.T("Menu.Help");
+        CheckUpdateItem.Header = I18n.T("Menu.CheckUpdate");
+    }
+
+    /// <summary>Plays a URL or the full path of a file; Cancel or a blank entry does nothing.</summary>
+    private void OpenStream_Click(object sender, RoutedEventArgs e)
+    {
+        var text = InputDialog.Ask(this, I18n.T("Empty.OpenStream"), I18n.T("Empty.KeyOpenStream"))?.Trim();
+        if (string.IsNullOrEmpty(text)) return;
+        if (!Uri.TryCreate(text, UriKind.Absolute, out var uri))
+        {
+            MessageBox.Show(this, "Ungültige Adresse:\n" + text, I18n.T("Empty.OpenStream"), MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
+
+        // The panel's handle exists once the window is shown, so it is handed over here.
+        _player.Hwnd = VideoPanel.Handle;
+        using var media = new Media(_libVlc, uri);
+        _player.Play(media);
+    }
+
+    private void Equalizer_Click(object sender, RoutedEventArgs e) =>
+        new EqualizerWindow(_player, App.AppSettings) { Owner = this }.ShowDialog();
+
+    private void VideoAdjust_Click(object sender, RoutedEventArgs e) =>
+        new VideoAdjustWindow(_player, App.AppSettings) { Owner = this }.ShowDialog();
+
+    private void CheckUpdate_Click(object sender, RoutedEventArgs e) =>
+        new UpdateWindow(App.AppSettings) { Owner = this }.ShowDialog();
+
+    protected override void OnClosed(EventArgs e)
+    {
+        base.OnClosed(e);
+        _player.Dispose();
+        _libVlc.Dispose();
+    }
+}
