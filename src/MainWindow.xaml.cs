@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using LibVLCSharp.Shared;
 
@@ -24,6 +25,22 @@ public partial class MainWindow : Window
         VideoMenu.Header = I18n.T("Menu.Video");
         HelpMenu.Header = I18n.T("Menu.Help");
         CheckUpdateItem.Header = I18n.T("Menu.CheckUpdate");
+
+        // Runs once the window is on screen, so an update window can take it as its owner.
+        if (App.AppSettings.AutoCheckUpdates) ContentRendered += async (_, _) => await CheckUpdatesOnStartupAsync();
+    }
+
+    /// <summary>The startup check: a failed check or no update shows nothing.</summary>
+    private async Task CheckUpdatesOnStartupAsync()
+    {
+        var settings = App.AppSettings;
+        var info = await UpdateService.CheckAsync(settings.UpdateChannel);
+        // Stored as for a manual check, a failed one included.
+        settings.LastUpdateCheck = DateTime.UtcNow;
+        settings.Save();
+        // UpdateWindow's rule: a reported update with an empty version is no update.
+        if (info is null || !info.UpdateAvailable || string.IsNullOrEmpty(info.Version)) return;
+        new UpdateWindow(settings, info) { Owner = this }.ShowDialog();
     }
 
     /// <summary>Plays a URL or the full path of a file; Cancel or a blank entry does nothing.</summary>

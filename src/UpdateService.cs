@@ -12,7 +12,8 @@ namespace JalleLor;
 
 public static class UpdateService
 {
-    public const string Endpoint = "https://updates.example/index.php";
+    // JALLELOR_UPDATE_ENDPOINT, read at each check, points the program at another server.
+    public static string Endpoint => Environment.GetEnvironmentVariable(ProductSlug.ToUpperInvariant() + "_UPDATE_ENDPOINT") ?? "https://updates.example/index.php";
     public const string ProductSlug = "jallelor";
 
     public static string CurrentVersion
