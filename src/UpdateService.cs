@@ -84,7 +84,7 @@ public static class UpdateService
 
     public static bool VerifyChecksum(string filePath, string? expected)
     {
-        if (string.IsNullOrEmpty(expected)) return true; // Server lieferte keine Pruefsumme
+        if (string.IsNullOrEmpty(expected)) return false; // Ohne Pruefsumme wird das Update nicht installiert
         var hex = expected.StartsWith("sha256:", StringComparison.OrdinalIgnoreCase) ? expected[7..] : expected;
         using var sha = SHA256.Create();
         using var fs = File.OpenRead(filePath);
