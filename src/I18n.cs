@@ -20,7 +20,7 @@ public static class I18n
     /// any other language. An underscore marks the WPF access key of a menu header, so "Vie_w" puts
     /// it on the w. Texts with {0} or {1} must be read through the overload with arguments.
     /// </summary>
-    private static readonly Dictionary<string, Dictionary<string, string>> S = new()
+    private static readonly Dictionary<string, Dictionary<string, string>> Texts = new()
     {
         ["de"] = new()
         {
@@ -184,9 +184,9 @@ public static class I18n
     {
         // A null key throws ArgumentNullException here, because Dictionary does not accept null
         // keys.
-        if (S.TryGetValue(Language, out var d) && d.TryGetValue(key, out var v))
+        if (Texts.TryGetValue(Language, out var d) && d.TryGetValue(key, out var v))
             return v;
-        return S["de"].TryGetValue(key, out var fb) ? fb : key;
+        return Texts["de"].TryGetValue(key, out var fb) ? fb : key;
     }
 
     /// <summary>
